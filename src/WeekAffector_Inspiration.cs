@@ -29,6 +29,6 @@ namespace MoonWeeks
         /// Only colonists are chosen, optionally restricted to one gender; the isAffect flags are
         /// not read here.
         /// </summary>
-        public override bool PawnSelector(Pawn pawn) => (affectGenderOnly != AffectsGender.None ? (int)pawn.gender == (int)affectGenderOnly : true) && pawn.IsColonist;
+        public override bool PawnSelector(Pawn pawn) => (affectGenderOnly != ColonistGender.BothMaleFemale ? (int)pawn.gender == (int)affectGenderOnly : true) && pawn.IsColonist;
     }
 }
