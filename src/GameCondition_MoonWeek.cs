@@ -19,8 +19,8 @@ namespace MoonWeeks
         public string weekLabel;
         public string weekDescription;
 
-        public float animalDensityFactor;
-        public float plantDensityFactor;
+        public float animalDensityFactor = 1f;
+        public float plantDensityFactor = 1f;
         public float floraDensityFactor;
 
         public bool disableElectricity;
