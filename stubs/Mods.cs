@@ -14,15 +14,10 @@ namespace Verse
 {
     public class ModContentPack
     {
-        public string RootDir, PackageId, Name;
+        public string PackageId;
 
-        public ModContentPack(string rootDir)
-        {
-            RootDir = rootDir;
-            XElement about = XDocument.Load(Path.Combine(rootDir, "About", "About.xml")).Root;
-            PackageId = (string)about.Element("packageId");
-            Name = (string)about.Element("name");
-        }
+        public ModContentPack(string rootDir) =>
+            PackageId = (string)XDocument.Load(Path.Combine(rootDir, "About", "About.xml")).Root.Element("packageId");
     }
 
     public abstract class Mod
@@ -119,13 +114,6 @@ namespace Verse
             all.Add(def);
             for (Type t = def.GetType(); t != typeof(object); t = t.BaseType)
                 ((IList)typeof(DefDatabase<>).MakeGenericType(t).GetProperty("AllDefsListForReading").GetValue(null)).Add(def);
-        }
-
-        public static void Remove(Def def)
-        {
-            all.Remove(def);
-            for (Type t = def.GetType(); t != typeof(object); t = t.BaseType)
-                ((IList)typeof(DefDatabase<>).MakeGenericType(t).GetProperty("AllDefsListForReading").GetValue(null)).Remove(def);
         }
 
         public static Def NamedDef(string defName, Type type)
@@ -231,11 +219,11 @@ namespace Verse
             Pawn Make(string kind, Faction faction, Gender gender, string name) => new Pawn(DefDatabase<PawnKindDef>.GetNamed(kind), faction, gender, name);
             map.mapPawns.AllPawnsSpawned.AddRange(new[]
             {
-                Make("Colonist", factions.OfPlayer, Gender.Male, "Ash"),
-                Make("Colonist", factions.OfPlayer, Gender.Female, "Bree"),
-                Make("Colonist", factions.OfPlayer, Gender.Female, "Cora"),
+                Make("Colonist", factions.OfPlayer, Gender.Male, "Ash Moor"),
+                Make("Colonist", factions.OfPlayer, Gender.Female, "Bree Hall"),
+                Make("Colonist", factions.OfPlayer, Gender.Female, "Cora Lind"),
                 Make("Deer", null, Gender.Male, "Deer"),
-                Make("Raider", factions.allFactions.First(f => f.def.permanentEnemy && !f.def.mechanoid), Gender.Male, "Vex"),
+                Make("Raider", factions.allFactions.First(f => f.def.permanentEnemy && !f.def.mechanoid), Gender.Male, "Vex Crane"),
                 Make("Walker", Faction.OfMechanoids, Gender.None, "Walker"),
             });
             game.maps.Add(map);

@@ -10,9 +10,10 @@ namespace Verse
 
     public class Name
     {
-        public string first, nick, last;
-        public string ToStringShort => nick;
-        public override string ToString() => $"{first} '{nick}' {last}";
+        public string full;
+        /// <summary>The first word of the full name.</summary>
+        public string ToStringShort => full.Split(' ')[0];
+        public override string ToString() => full;
     }
 
     public class RaceProperties
@@ -34,12 +35,12 @@ namespace Verse
         public Pawn_StoryTracker story;
 
         /// <summary>Humanlike pawns get a story with traits and a mood; others have neither.</summary>
-        public Pawn(PawnKindDef kindDef, Faction faction, Gender gender, string nick)
+        public Pawn(PawnKindDef kindDef, Faction faction, Gender gender, string name)
         {
             this.kindDef = kindDef;
             this.faction = faction;
             this.gender = gender;
-            Name = new Name { first = nick, nick = nick, last = kindDef.label };
+            Name = new Name { full = name };
             if (RaceProps.Humanlike)
             {
                 story = new Pawn_StoryTracker();
@@ -101,7 +102,6 @@ namespace Verse
     public class Hediff
     {
         public HediffDef def;
-        public Pawn pawn;
         public List<HediffComp> comps = new List<HediffComp>();
         public float Severity { get; set; }
 
@@ -144,7 +144,7 @@ namespace Verse
     {
         public static Hediff MakeHediff(HediffDef def, Pawn pawn)
         {
-            var hediff = new Hediff { def = def, pawn = pawn, Severity = def.initialSeverity };
+            var hediff = new Hediff { def = def, Severity = def.initialSeverity };
             foreach (var props in def.comps ?? new List<HediffCompProperties>())
             {
                 if (props is HediffCompProperties_Disappears disappears)
@@ -225,13 +225,11 @@ namespace Verse
     {
         public TraitDef def;
         public int degree;
-        public bool forced;
 
         public Trait(TraitDef def, int degree, bool forced)
         {
             this.def = def;
             this.degree = degree;
-            this.forced = forced;
         }
 
         public string Label => def.DataAtDegree(degree).label;

@@ -12,7 +12,7 @@ namespace Verse
 
     public enum LoadSaveMode { Inactive, Saving, LoadingVars, ResolvingCrossRefs, PostLoadInit }
 
-    public enum LookMode { Undefined, Value, Deep, Def }
+    public enum LookMode { Value, Deep, Def }
 
     public static class Scribe
     {

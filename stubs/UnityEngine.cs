@@ -29,9 +29,9 @@ namespace UnityEngine
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0}, {1}, {2}x{3})", x, y, width, height);
     }
 
-    public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
+    public enum ScaleMode { ScaleAndCrop }
 
-    public enum TextAnchor { UpperLeft, MiddleLeft, MiddleCenter }
+    public enum TextAnchor { UpperLeft }
 
     /// <summary>A blank texture: only its name, the file it stands for, is kept.</summary>
     public class Texture

@@ -278,13 +278,13 @@ namespace Verse
         }
     }
 
-    public enum GameFont { Tiny, Small, Medium }
+    public enum GameFont { Small, Medium }
 
     public static class Text
     {
         public static GameFont Font { get; set; } = GameFont.Small;
         public static TextAnchor Anchor { get; set; }
-        public static float LineHeight => Font == GameFont.Tiny ? 18f : Font == GameFont.Small ? 22f : 30f;
+        public static float LineHeight => Font == GameFont.Small ? 22f : 30f;
 
         /// <summary>Each line wraps at the width, a character being a third of the line height wide.</summary>
         public static float CalcHeight(string text, float width) =>
