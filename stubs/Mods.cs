@@ -66,8 +66,6 @@ namespace Verse
             doCloseButton = true;
         }
 
-        public override Vector2 InitialSize => new Vector2(900f, 700f);
-
         public override void DoWindowContents(Rect inRect)
         {
             Widgets.Label(new Rect(inRect.x, inRect.y, inRect.width, 35f), mod.SettingsCategory());

@@ -273,10 +273,10 @@ namespace RimWorld
         public virtual void Init() { }
         public virtual void GameConditionTick() { }
 
+        /// <summary>The manager takes the condition out of its list after this.</summary>
         public virtual void End()
         {
             if (!suppressEndMessage && def.endMessage != null) Messages.Message(LabelCap + " " + def.endMessage, MessageTypeDefOf.NeutralEvent, true);
-            gameConditionManager.ActiveConditions.Remove(this);
         }
 
         public virtual void ExposeData()

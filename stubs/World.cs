@@ -36,7 +36,7 @@ namespace Verse
 
     public static class Find
     {
-        public static readonly WindowStack windowStack = new WindowStack();
+        static readonly WindowStack windowStack = new WindowStack();
 
         public static Storyteller Storyteller => Host.game?.storyteller;
         public static TickManager TickManager => Host.game.tickManager;

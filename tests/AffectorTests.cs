@@ -60,7 +60,7 @@ namespace MoonWeeks.Tests
                 pawnPickRule = PawnPickRule.All,
             };
 
-            var week = RunWeek(Traits("Moonstruck", 0, null), Traits("Temper", 7, 0f));
+            RunWeek(Traits("Moonstruck", 0, null), Traits("Temper", 7, 0f));
             Assert.Equal(new[] { "Sun lover" }, P("Ash").story.traits.allTraits.Select(t => t.LabelCap));
             Assert.Equal(new[] { "Moonstruck" }, P("Vex").story.traits.allTraits.Select(t => t.LabelCap));
             Letter letter = Find.LetterStack.letters.First(l => l.lookTargets == P("Bree"));

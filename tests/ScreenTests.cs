@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using HarmonyLib;
 using RimWorld;
@@ -104,7 +103,7 @@ namespace MoonWeeks.Tests
             MoonWeek_Settings.refireAfterWeekEnds = false;
 
             // The next start reads the file; it patches again, so the extra patch is taken off after.
-            var next = new MoonWeek_Mod(LoadedModManager.GetMod<MoonWeek_Mod>().Content);
+            new MoonWeek_Mod(LoadedModManager.GetMod<MoonWeek_Mod>().Content);
             new Harmony("modauthor.moonweeks.condmanpatch").UnpatchAll("modauthor.moonweeks.condmanpatch");
             new Harmony("modauthor.moonweeks.condmanpatch").PatchAll(typeof(MoonWeek_Mod).Assembly);
             Assert.True(MoonWeek_Settings.refireAfterWeekEnds);
