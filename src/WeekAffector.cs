@@ -26,8 +26,8 @@ namespace MoonWeeks
         public SimpleCurve scale;
 
         /// <summary>
-        /// Set only by Init and cleared after a Once run, so a Once affector fires at most one time
-        /// per Init.
+        /// Set by Init and cleared after a Once run, so a Once affector fires at most one time
+        /// per Init; kept in the save.
         /// </summary>
         public bool mustBeExcecuted { get; private set; }
 
@@ -53,6 +53,10 @@ namespace MoonWeeks
             Scribe_Values.Look(ref scalable, "scalable", false);
             Scribe_Collections.Look(ref scalePoints, "points", LookMode.Value);
             Scribe_Values.Look(ref scaleRule, "scaleRule", ScaleRule.ColonyWealth);
+            // A Once affector still waiting for its start tick keeps waiting after a load.
+            bool mustBeExcecutedSaved = mustBeExcecuted;
+            Scribe_Values.Look(ref mustBeExcecutedSaved, "mustBeExcecuted", false);
+            mustBeExcecuted = mustBeExcecutedSaved;
 
             if (Scribe.mode == LoadSaveMode.PostLoadInit)
             {

@@ -86,13 +86,14 @@ namespace MoonWeeks
             // Casts the gender filter straight to Gender, so ColonistGender values other than None
             // must keep the same numbers as Gender.
             bool checkGender = affectGenderOnly == ColonistGender.None || pawn.gender == (Gender)affectGenderOnly;
-            // When the flag is false the && makes the check fail for every pawn, so false does not
-            // select non-colonists; the report still prints "non_colonist" wording for it.
-            bool checkIsColonist = !isAffectColonists.HasValue || isAffectColonists.Value && pawn.IsColonist;
-            bool checkIsAnimal = !isAffectAnimals.HasValue || isAffectAnimals.Value && pawn.AnimalOrWildMan();
-            // Pawns with no faction never pass when this flag is set to true.
-            bool checkIsEnemy = !isAffectEnemies.HasValue || isAffectEnemies.Value && pawn.Faction != null && (pawn.Faction.HostileTo(Find.FactionManager.OfPlayer));
-            bool checkIsMechanoids = !isAffectMechanoids.HasValue || isAffectMechanoids.Value && pawn.Faction != null && (pawn.Faction == Faction.OfMechanoids);
+            // A false flag selects the pawns that are not colonists, as the report's "non_colonist"
+            // wording says.
+            bool checkIsColonist = !isAffectColonists.HasValue || isAffectColonists.Value == pawn.IsColonist;
+            bool checkIsAnimal = !isAffectAnimals.HasValue || isAffectAnimals.Value == pawn.AnimalOrWildMan();
+            // Pawns with no faction never pass when this flag is set to true, and always pass when
+            // it is false.
+            bool checkIsEnemy = !isAffectEnemies.HasValue || isAffectEnemies.Value == (pawn.Faction != null && (pawn.Faction.HostileTo(Find.FactionManager.OfPlayer)));
+            bool checkIsMechanoids = !isAffectMechanoids.HasValue || isAffectMechanoids.Value == (pawn.Faction != null && (pawn.Faction == Faction.OfMechanoids));
             // An empty or null kind list allows every pawn kind.
             bool checkPawnsDefs = allowPawnDefs.NullOrEmpty() || allowPawnDefs.Contains(pawn.kindDef);
             // All checks must hold, so setting two flags such as colonists and animals to true

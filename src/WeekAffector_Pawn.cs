@@ -51,7 +51,7 @@ namespace MoonWeeks
 
 		/// <summary>
 		/// Each isAffect flag works as a three-way filter: null ignores that property, true
-		/// requires it, false excludes every pawn through that check.
+		/// requires it, false excludes the pawns that have it.
 		/// </summary>
 		public bool? compactList;
 
@@ -132,18 +132,17 @@ namespace MoonWeeks
 		}
 
 		/// <summary>
-		/// All selectors must pass. A false flag rejects everyone, because the check is flag AND
-		/// property rather than a negation.
+		/// All selectors must pass. A false flag selects the pawns without that property.
 		/// </summary>
 		public virtual bool PawnSelector(Pawn pawn)
 		{
 			// Compared as integers, so Male 1 and Female 2 must match the values of the game's
 			// Gender enum.
 			bool genderSelector = affectGenderOnly != ColonistGender.BothMaleFemale ? (int)pawn.gender == (int)affectGenderOnly : true;
-			bool colonistSelector = isAffectColonists != null ? isAffectColonists.Value && pawn.IsColonist : true;
-			bool animalSelector = isAffectAnimals != null ? isAffectAnimals.Value && pawn.AnimalOrWildMan() : true;
-			bool enemySelector = isAffectEnemies != null ? isAffectEnemies.Value && pawn.Faction != null && pawn.Faction.HostileTo(Find.FactionManager.OfPlayer) : true;
-			bool mechaSelector = isAffectMechanoids != null ? isAffectMechanoids.Value && pawn.Faction != null && pawn.Faction == Faction.OfMechanoids: true;
+			bool colonistSelector = isAffectColonists != null ? isAffectColonists.Value == pawn.IsColonist : true;
+			bool animalSelector = isAffectAnimals != null ? isAffectAnimals.Value == pawn.AnimalOrWildMan() : true;
+			bool enemySelector = isAffectEnemies != null ? isAffectEnemies.Value == (pawn.Faction != null && pawn.Faction.HostileTo(Find.FactionManager.OfPlayer)) : true;
+			bool mechaSelector = isAffectMechanoids != null ? isAffectMechanoids.Value == (pawn.Faction != null && pawn.Faction == Faction.OfMechanoids): true;
 			// An empty or missing kind list allows every kind.
 			bool kindSelector = !allowPawnDefs.NullOrEmpty() ? allowPawnDefs.Contains(pawn.kindDef) : true;
 

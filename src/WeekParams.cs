@@ -26,6 +26,7 @@ namespace MoonWeeks
         public void ExposeData()
         {
             Scribe_Values.Look(ref weekPoints, "weekPoints", 0);
+            Scribe_Values.Look(ref weekKind, "weekKind");
             Scribe_Defs.Look(ref nextWeek, "nextWeek");
             // A save without this key loads as 7 days.
             Scribe_Values.Look(ref weekDurationInDays, "weekDurationInDays", 7);

@@ -182,7 +182,8 @@ namespace MoonWeeks.Tests
             Assert.Equal("Ash Bree Cora Deer Vex Walker", Selected(new WeekAffector_Hediff().PawnSelector));
             Assert.Equal("Bree Cora", Selected(new WeekAffector_Hediff { affectGenderOnly = ColonistGender.Female }.PawnSelector));
             Assert.Equal("Ash", Selected(new WeekAffector_Hediff { affectGenderOnly = ColonistGender.Male, isAffectColonists = true }.PawnSelector));
-            Assert.Equal("", Selected(new WeekAffector_Hediff { isAffectColonists = false }.PawnSelector));
+            Assert.Equal("Deer Vex Walker", Selected(new WeekAffector_Hediff { isAffectColonists = false }.PawnSelector));
+            Assert.Equal("Ash Bree Cora Deer", Selected(new WeekAffector_Hediff { isAffectEnemies = false }.PawnSelector));
             Assert.Equal("Deer", Selected(new WeekAffector_Hediff { isAffectAnimals = true }.PawnSelector));
             Assert.Equal("Vex Walker", Selected(new WeekAffector_Hediff { isAffectEnemies = true }.PawnSelector));
             Assert.Equal("Walker", Selected(new WeekAffector_Hediff { isAffectMechanoids = true }.PawnSelector));

@@ -34,7 +34,7 @@ namespace MoonWeeks.Tests
             Assert.Equal((before.Label, before.Description, before.wiredStory, before.Duration), (loaded.Label, loaded.Description, loaded.wiredStory, loaded.Duration));
             Assert.Equal((true, before.targetSky), (loaded.disableElectricity, loaded.targetSky));
             Assert.Equal((before.animalDensityFactor, before.plantDensityFactor), (loaded.animalDensityFactor, loaded.plantDensityFactor));
-            Assert.Equal((before.weekParams.weekPoints, WeekKind.Good, 4), (loaded.weekParams.weekPoints, loaded.weekParams.nextWeekKind.Value, loaded.weekParams.weekDurationInDays));
+            Assert.Equal((before.weekParams.weekPoints, WeekKind.Bad, WeekKind.Good, 4), (loaded.weekParams.weekPoints, loaded.weekParams.weekKind, loaded.weekParams.nextWeekKind.Value, loaded.weekParams.weekDurationInDays));
             Assert.Equal(before.weekParams.affectors.Select(a => a.GetType()), loaded.weekParams.affectors.Select(a => a.GetType()));
             var hediffs = (WeekAffector_Hediff)loaded.weekParams.affectors[0];
             var hediffsBefore = (WeekAffector_Hediff)before.weekParams.affectors[0];
@@ -48,6 +48,17 @@ namespace MoonWeeks.Tests
             Assert.Same(loaded, Weeks.Single());
             Host.Tick(1);
             Assert.Equal(WeekKind.Good, Weeks.Single().weekParams.weekKind);
+        }
+
+        [Fact]
+        public void AOnceAffectorWaitingForItsStart_StillWaitsAfterASaveAndLoad()
+        {
+            Directory.CreateDirectory(ConfigFolder);
+            WeekParams saved = new WeekParams { affectors = new System.Collections.Generic.List<WeekAffector> { new WeekAffector_Map { delayInTicks = 5000 } } }, loaded = null;
+            saved.affectors[0].Init();
+            Scribe.SaveFile(file, () => Scribe_Deep.Look(ref saved, "weekParams"));
+            Scribe.LoadFile(file, () => Scribe_Deep.Look(ref loaded, "weekParams"));
+            Assert.True(loaded.affectors[0].mustBeExcecuted);
         }
 
         [Fact]
