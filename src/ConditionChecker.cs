@@ -10,9 +10,9 @@ namespace MoonWeeks
         /// </summary>
         public static void CheckConditionType(GameCondition condition)
         {
-            if(condition is GameCondition_MoonWeek condition_MoonWeek)
+            if(condition is GameCondition_MoonWeek moonWeek)
             {
-                condition_MoonWeek.ConditionOnClick();
+                moonWeek.ConditionOnClick();
             }
         }
     }

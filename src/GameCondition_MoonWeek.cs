@@ -180,12 +180,12 @@ namespace MoonWeeks
 
                 // The date is placed at the condition's own map, else the current map, else any
                 // home map, else longitude and latitude 0,0.
-                Vector2 vector = (SingleMap != null) ? Find.WorldGrid.LongLatOf(SingleMap.Tile) 
+                Vector2 longLat = (SingleMap != null) ? Find.WorldGrid.LongLatOf(SingleMap.Tile) 
                     : (Find.CurrentMap != null) ? Find.WorldGrid.LongLatOf(Find.CurrentMap.Tile)
                     : ((Find.AnyPlayerHomeMap != null) ? Find.WorldGrid.LongLatOf(Find.AnyPlayerHomeMap.Tile) 
                     : Vector2.zero);
                 
-                stringBuilder.AppendInNewLine($"{Translator.Translate("MW_Started")}: " + GenDate.DateFullStringAt(GenDate.TickGameToAbs(startTick), vector));
+                stringBuilder.AppendInNewLine($"{Translator.Translate("MW_Started")}: " + GenDate.DateFullStringAt(GenDate.TickGameToAbs(startTick), longLat));
                 stringBuilder.AppendInNewLine($"{Translator.Translate("MW_Lasted")}: " + (GenDate.ToStringTicksToPeriod(TicksPassed, true, false, true, true)).Colorize(ColoredText.DateTimeColor));
                 stringBuilder.AppendInNewLine("\n" + Description + "\n");
                 stringBuilder.AppendInNewLine(GetAffectorsTooltip(weekParams));

@@ -265,26 +265,26 @@ namespace MoonWeeks
 
         private static List<string> GetFactionNames()
         {
-            var facts = Find.FactionManager.AllFactionsVisible.Where(f => f.def.label != null);
-            return facts.Where(f => f.def.label != null).Select(f => f.def.label).ToList();
+            var factions = Find.FactionManager.AllFactionsVisible.Where(f => f.def.label != null);
+            return factions.Where(f => f.def.label != null).Select(f => f.def.label).ToList();
         }
 
         /// <summary> Get Keyed pref, split with ';' and return list of words. </summary>
-        /// <param name="word"> Keyed string with 'cutted' words. Words should be separated with ';' char. </param>
+        /// <param name="key"> Keyed string with 'cutted' words. Words should be separated with ';' char. </param>
         /// <returns> List of words </returns>
-        public static List<string> GetWords(string word, char separator)
+        public static List<string> GetWords(string key, char separator)
         {
             // The translated key is split on the separator, so a trailing separator leaves an
             // empty word in the list.
-            return ((string)word.Translate()).Split(separator).ToList();
+            return ((string)key.Translate()).Split(separator).ToList();
         }
 
         private static List<string> GetThingNames<T>(System.Func<T, bool> predicate) where T : Def
         {
-            var thing = DefDatabase<T>.AllDefsListForReading.Where(predicate);
+            var things = DefDatabase<T>.AllDefsListForReading.Where(predicate);
             // Defs without a label are dropped and labels are lowercased so they read naturally
             // mid-sentence.
-            return thing.Where(a => a.label != null).Select(a => a.label.ToLower()).ToList();
+            return things.Where(a => a.label != null).Select(a => a.label.ToLower()).ToList();
         }
     }
 }

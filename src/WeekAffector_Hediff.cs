@@ -48,15 +48,15 @@ namespace MoonWeeks
             // instead of a second one being added.
             if ((!applyHediff.allowStacking.HasValue) || (applyHediff.allowStacking.HasValue && !applyHediff.allowStacking.Value))
             {
-                Hediff hediff1 = pawn.health.hediffSet.GetFirstHediffOfDef(def, false);
-                if (hediff1 != null)
+                Hediff existing = pawn.health.hediffSet.GetFirstHediffOfDef(def, false);
+                if (existing != null)
                 {
-                    hediff1.Severity = hediff.Severity;
+                    existing.Severity = hediff.Severity;
                     if (MoonWeek_Settings.showDebugOutput) Log.Message($"Updated severity of {hediff.Label} to {hediff.Severity} on pawn {pawn.Name}");
-                    var hediffComp_Disappears = hediff1.TryGetComp<HediffComp_Disappears>();
+                    var disappears = existing.TryGetComp<HediffComp_Disappears>();
                     // Refreshing the disappear timer makes a repeated application extend the
                     // effect rather than let it expire on the old schedule.
-                    if (hediffComp_Disappears != null) hediffComp_Disappears.ticksToDisappear = hediffComp_Disappears.Props.disappearsAfterTicks.RandomInRange;
+                    if (disappears != null) disappears.ticksToDisappear = disappears.Props.disappearsAfterTicks.RandomInRange;
                     return;
                 }
             }

@@ -14,11 +14,11 @@ namespace MoonWeeks
 
         public override void RunEvent(IncidentDefItem eventDef, GameCondition_MoonWeek condition)
         {
-            var needToExecute = Rand.Value;
+            var roll = Rand.Value;
             string reason = "Not executed";
             // A missing procChance always fires; otherwise a roll in 0..1 must be at most the
             // chance, so 0.3 fires about 30% of the time.
-            if (eventDef != null && (!eventDef.procChance.HasValue || (eventDef.procChance.HasValue && needToExecute <= eventDef.procChance.Value)))
+            if (eventDef != null && (!eventDef.procChance.HasValue || (eventDef.procChance.HasValue && roll <= eventDef.procChance.Value)))
             {
                 Map map = condition.gameConditionManager.ownerMap;
                 // Point-scaled incidents take their parameters from the storyteller's main or
@@ -32,7 +32,7 @@ namespace MoonWeeks
             }
             // The message states the chance reason even when the incident failed because it could
             // not fire now.
-            if (MoonWeek_Settings.showDebugOutput) Log.Message($"{reason} {eventDef?.effectDef.label} incident because {needToExecute} is not less or equal {(eventDef != null && eventDef.procChance.HasValue ? eventDef.procChance.Value.ToString() : "null")}");
+            if (MoonWeek_Settings.showDebugOutput) Log.Message($"{reason} {eventDef?.effectDef.label} incident because {roll} is not less or equal {(eventDef != null && eventDef.procChance.HasValue ? eventDef.procChance.Value.ToString() : "null")}");
         }
     }
 }

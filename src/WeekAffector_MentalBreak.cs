@@ -11,13 +11,13 @@ namespace MoonWeeks
 	{
 		public override string GetReport()
 		{
-			string def = effectDef.label != null ? effectDef.label : 
+			string label = effectDef.label != null ? effectDef.label : 
 				effectDef.mentalState.label;
 
 			if (procChance != null)
-				return string.Format("{0} ({1:P0})", def, procChance.Value);
+				return string.Format("{0} ({1:P0})", label, procChance.Value);
 			else
-				return def;
+				return label;
 		}
 	}
 

@@ -36,25 +36,25 @@ namespace MoonWeeks
 	{
 		public override string Prefix { get => "MW_T_"; }
 
-		public override void AffectPawn(Pawn pawn, ThoughtDefItem effectDef, GameCondition_MoonWeek condition)
+		public override void AffectPawn(Pawn pawn, ThoughtDefItem thought, GameCondition_MoonWeek condition)
 		{
 			// Only memory thoughts can be given; any other thought only logs an error.
-			if (effectDef.effectDef.IsMemory)
+			if (thought.effectDef.IsMemory)
 			{
-				Thought_Memory thought_Memory = effectDef.StageIsValid ?
-					ThoughtMaker.MakeThought(effectDef.effectDef, effectDef.stage.Value) : ThoughtMaker.MakeThought(effectDef.effectDef, 0);
+				Thought_Memory memory = thought.StageIsValid ?
+					ThoughtMaker.MakeThought(thought.effectDef, thought.stage.Value) : ThoughtMaker.MakeThought(thought.effectDef, 0);
 
 				if (pawn.needs.mood != null)
 				{
-					pawn.needs.mood.thoughts.memories.TryGainMemory(thought_Memory, null);
+					pawn.needs.mood.thoughts.memories.TryGainMemory(memory, null);
 
 					if (MoonWeek_Settings.showDebugOutput == true)
-						Log.Message($"Applied thought {thought_Memory.LabelCap} on pawn {pawn.Name}");
+						Log.Message($"Applied thought {memory.LabelCap} on pawn {pawn.Name}");
 				}
 			}
 			else
 			{
-				Log.Error($"{effectDef.effectDef.defName} is not a memory");
+				Log.Error($"{thought.effectDef.defName} is not a memory");
 			}
 		}
 

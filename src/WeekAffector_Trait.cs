@@ -42,12 +42,12 @@ namespace MoonWeeks
 		{
 			// An invalid degree falls back to the first degree entry for both the label and the
 			// trait that is granted.
-			string psyLabel = DegreeIsValid ? effectDef.DataAtDegree(degree.Value).label : effectDef.degreeDatas[0].label;
+			string label = DegreeIsValid ? effectDef.DataAtDegree(degree.Value).label : effectDef.degreeDatas[0].label;
 
 			if (procChance != null)
-				psyLabel += $" ({procChance.Value:P0})";
+				label += $" ({procChance.Value:P0})";
 
-			return psyLabel;
+			return label;
 		}
 	}
 
