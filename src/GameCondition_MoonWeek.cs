@@ -87,9 +87,9 @@ namespace MoonWeeks
                 }
                 else if (MoonWeek_Settings.refireAfterWeekEnds)
                 {
-                    nextWeek = $"full random";
+                    nextWeek = "full random";
                 }
-                Log.Message($"Week {Label} started. This week is {weekParams.weekKind.ToString()}. Week duration is {weekParams.weekDurationInDays} days. Next week: {nextWeek}");
+                Log.Message($"Week {Label} started. This week is {weekParams.weekKind}. Week duration is {weekParams.weekDurationInDays} days. Next week: {nextWeek}");
             }
         }
 
@@ -147,7 +147,7 @@ namespace MoonWeeks
 
                     // Forced, so the worker skips its can-fire checks and the chain continues.
                     parms.forced = true;
-                    var success = incidentDef.Worker.TryExecute(parms);
+                    incidentDef.Worker.TryExecute(parms);
                 }
             }
         }
@@ -186,7 +186,7 @@ namespace MoonWeeks
                     : Vector2.zero);
                 
                 stringBuilder.AppendInNewLine($"{Translator.Translate("MW_Started")}: " + GenDate.DateFullStringAt(GenDate.TickGameToAbs(startTick), longLat));
-                stringBuilder.AppendInNewLine($"{Translator.Translate("MW_Lasted")}: " + (GenDate.ToStringTicksToPeriod(TicksPassed, true, false, true, true)).Colorize(ColoredText.DateTimeColor));
+                stringBuilder.AppendInNewLine($"{Translator.Translate("MW_Lasted")}: " + GenDate.ToStringTicksToPeriod(TicksPassed, true, false, true, true).Colorize(ColoredText.DateTimeColor));
                 stringBuilder.AppendInNewLine("\n" + Description + "\n");
                 stringBuilder.AppendInNewLine(GetAffectorsTooltip(weekParams));
 
@@ -240,7 +240,7 @@ namespace MoonWeeks
 
         public override SkyTarget? SkyTarget(Map map)
         {
-            return targetSky != null ? targetSky : null;
+            return targetSky;
         }
 
         public override float SkyTargetLerpFactor(Map map)

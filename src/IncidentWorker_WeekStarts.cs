@@ -54,7 +54,7 @@ namespace MoonWeeks
 
                         if (MoonWeek_Settings.showDebugOutput)
                         {
-                            Log.Message($"{parms.ToString()}");
+                            Log.Message(parms.ToString());
                         }
 
                         return true;

@@ -20,7 +20,7 @@ namespace MoonWeeks
             Log.Message("Moon weeks init patches");
             // Registers the parser so SkyTarget values written in def XML can be read through
             // MoonWeek_Utils.FromString.
-            Verse.ParseHelper.Parsers<SkyTarget>.Register(MoonWeek_Utils.FromString);
+            ParseHelper.Parsers<SkyTarget>.Register(MoonWeek_Utils.FromString);
         }
 
         public override void DoSettingsWindowContents(Rect inRect)

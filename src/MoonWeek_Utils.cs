@@ -266,7 +266,7 @@ namespace MoonWeeks
         private static List<string> GetFactionNames()
         {
             var factions = Find.FactionManager.AllFactionsVisible.Where(f => f.def.label != null);
-            return factions.Where(f => f.def.label != null).Select(f => f.def.label).ToList();
+            return factions.Select(f => f.def.label).ToList();
         }
 
         /// <summary> Get Keyed pref, split with ';' and return list of words. </summary>

@@ -25,7 +25,7 @@ namespace MoonWeeks
 
             List<CodeInstruction> codes = new List<CodeInstruction>(instructions);
 
-            for (int i = 0; i < codes.Count(); i++)
+            for (int i = 0; i < codes.Count; i++)
             {
                 yield return codes[i];
 

@@ -182,7 +182,7 @@ namespace MoonWeeks
                     break;
 
                 case ScaleRule.ColonyWealth:
-                    value = (Find.CurrentMap == null) ? 0.0f : (float)Find.CurrentMap.wealthWatcher.WealthTotal;
+                    value = (Find.CurrentMap == null) ? 0.0f : Find.CurrentMap.wealthWatcher.WealthTotal;
                     break;
 
                 case ScaleRule.GameDifficulty:
@@ -194,7 +194,7 @@ namespace MoonWeeks
                     break;
 
                 case ScaleRule.RaidPower:
-                    value = (Find.CurrentMap == null) ? 0.0f : (float)StorytellerUtility.DefaultThreatPointsNow(Find.CurrentMap);
+                    value = (Find.CurrentMap == null) ? 0.0f : StorytellerUtility.DefaultThreatPointsNow(Find.CurrentMap);
                     break;
             }
 

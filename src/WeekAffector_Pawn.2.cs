@@ -98,8 +98,7 @@ namespace MoonWeeks
             bool checkPawnsDefs = allowPawnDefs.NullOrEmpty() || allowPawnDefs.Contains(pawn.kindDef);
             // All checks must hold, so setting two flags such as colonists and animals to true
             // selects only pawns that are both.
-            bool affectTrue = checkGender && checkIsColonist && checkIsAnimal && checkIsEnemy && checkIsMechanoids && checkPawnsDefs;
-            return affectTrue;
+            return checkGender && checkIsColonist && checkIsAnimal && checkIsEnemy && checkIsMechanoids && checkPawnsDefs;
         }
         public override string GetReportString()
         {

@@ -146,9 +146,7 @@ namespace MoonWeeks
 			// An empty or missing kind list allows every kind.
 			bool kindSelector = !allowPawnDefs.NullOrEmpty() ? allowPawnDefs.Contains(pawn.kindDef) : true;
 
-			bool allSelectors = genderSelector && colonistSelector && animalSelector && enemySelector && mechaSelector && kindSelector;
-
-			return allSelectors;
+			return genderSelector && colonistSelector && animalSelector && enemySelector && mechaSelector && kindSelector;
 		}
 
 		public override string GetReportString(bool detailed = true)
