@@ -42,7 +42,7 @@ namespace MoonWeeks
                         condMW.weekDescription = MoonWeek_Utils.RemoveReturns(def.description);
 
                         // A duration of 3 days gives 3 × 60000 = 180000 ticks.
-                        condMW.Duration = (condMW.weekParams != null) ? condMW.weekParams.weekDurationInDays * 60000 : 420000; 
+                        condMW.Duration = (condMW.weekParams != null) ? condMW.weekParams.weekDurationInDays * GenDate.TicksPerDay : 420000; 
 
                         // Points are stored on the extension taken from the def, the same object
                         // every start of this def receives.

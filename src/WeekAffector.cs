@@ -178,7 +178,7 @@ namespace MoonWeeks
             {
                 case ScaleRule.ColonyAgeInDays:
                     // 60000 ticks make one in-game day.
-                    value = Find.TickManager.TicksGame / 60000.0f;
+                    value = Find.TickManager.TicksGame / (float)GenDate.TicksPerDay;
                     break;
 
                 case ScaleRule.ColonyWealth:

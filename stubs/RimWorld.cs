@@ -351,6 +351,8 @@ namespace RimWorld
     /// <summary>A day is 60000 ticks and an hour 2500; a quadrum is 15 days and a year 4 quadrums.</summary>
     public static class GenDate
     {
+        public const int TicksPerDay = 60000;
+
         public static long TickGameToAbs(int gameTick) => gameTick;
 
         /// <summary>The date at that place: each 15 degrees of longitude shifts the hour by one.</summary>
