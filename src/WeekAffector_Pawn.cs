@@ -49,12 +49,12 @@ namespace MoonWeeks
 		public PawnPickRule pawnPickRule = PawnPickRule.Random;
 		public ColonistGender affectGenderOnly = ColonistGender.BothMaleFemale;
 
+		public bool? compactList;
+
 		/// <summary>
 		/// Each isAffect flag works as a three-way filter: null ignores that property, true
 		/// requires it, false excludes the pawns that have it.
 		/// </summary>
-		public bool? compactList;
-
 		public bool? isAffectColonists;
 		public bool? isAffectEnemies;
 		public bool? isAffectMechanoids;
