@@ -39,7 +39,7 @@ namespace MoonWeeks
             Text.Anchor = TextAnchor.UpperLeft;
             Text.Font = GameFont.Small;
 
-            Rect MyScrollRect = new Rect(RightRect.x, TitleRect.y + TitleRect.height, RightRect.width, RightRect.height - TitleRect.height);
+            Rect ScrollRect = new Rect(RightRect.x, TitleRect.y + TitleRect.height, RightRect.width, RightRect.height - TitleRect.height);
 
             // The height of 300 is only a starting value, replaced below by the measured height of
             // the text.
@@ -53,7 +53,7 @@ namespace MoonWeeks
             // drawn.
             DescRect.height = Text.CalcHeight(wholeText, DescRect.width);
 
-            Widgets.BeginScrollView(MyScrollRect, ref scrollPos, DescRect);
+            Widgets.BeginScrollView(ScrollRect, ref scrollPos, DescRect);
 
             Widgets.Label(DescRect, wholeText);
             

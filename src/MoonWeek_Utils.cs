@@ -87,14 +87,14 @@ namespace MoonWeeks
         /// <returns> Decoded list </returns>
         public static string UnlistDefList<T>(List<T> list, string separator) where T : Def
         {
-            var args = new StringBuilder();
+            var lines = new StringBuilder();
             foreach (var def in list)
             {
                 // Each label goes on its own line with the separator as a prefix, for example "-
                 // label".
-                GenText.AppendInNewLine(args, separator + def.label);
+                GenText.AppendInNewLine(lines, separator + def.label);
             }
-            return args.ToString();
+            return lines.ToString();
         }
 
         /// <summary> Takes a list of DefItems and returns a string with their reports. </summary>
@@ -105,12 +105,12 @@ namespace MoonWeeks
         /// <returns> Decoded list </returns>
         public static string UnlistDefItemList<T, K>(List<T> list, string separator) where T : DefItem<K> where K : Def, new()
         {
-            var args = new StringBuilder();
+            var lines = new StringBuilder();
             foreach (var defitem in list)
             {
-                GenText.AppendInNewLine(args, separator + defitem.GetReport());
+                GenText.AppendInNewLine(lines, separator + defitem.GetReport());
             }
-            return args.ToString();
+            return lines.ToString();
         }
 
         /// <summary> Like Round, but accepts int as factor. Retuns int. </summary>
